@@ -1,0 +1,8 @@
+namespace AssemblyCSharp.TrackObjects
+{
+    public enum AutomationState
+    {
+        Off,
+        On
+    }
+}

@@ -1,0 +1,10 @@
+namespace AssemblyCSharp.TrackObjects
+{
+	public abstract class MenuElement
+	{
+		public bool HighlightedInGUI {
+			get;
+			set;
+		}
+	}
+}
