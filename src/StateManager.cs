@@ -1,6 +1,6 @@
-using AssemblyCSharp.GameStates;
+using AssemblyCSharp.States;
 using AssemblyCSharp.NetworkCommunication;
-using AssemblyCSharp.NetworkCommunication.GTMobileCommunication;
+using static AssemblyCSharp.NetworkCommunication.GTMobileCommunication;
 using System.Net.Sockets;
 using AssemblyCSharp.Scripts;
 using UnityEngine;

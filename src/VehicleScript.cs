@@ -153,7 +153,7 @@ namespace AssemblyCSharp.Scripts
                 }
             }
 
-            if (Vehicle.GUIState == VehicleGUIStates.INACTIVE)
+            if (Vehicle.GUIState == VehicleInGUIStates.Minimized)
             {
                 transform.position = new Vector3(9999, 9999, 9999);
             }

@@ -1,4 +1,4 @@
-using AssemblyCSharp.NetworkCommunication.GTMobileCommands;
+using static AssemblyCSharp.NetworkCommunication.GTMobileCommands;
 
 namespace AssemblyCSharp.TrackObjects
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using AssemblyCSharp.NetworkCommunication.GTMobileCommands;
+using static AssemblyCSharp.NetworkCommunication.GTMobileCommands;
 
 namespace AssemblyCSharp.TrackObjects
 {

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using AssemblyCSharp;
 using AssemblyCSharp.NetworkCommunication;
-using AssemblyCSharp.NetworkCommunication.GTMobileCommands;
+using static AssemblyCSharp.NetworkCommunication.GTMobileCommands;
 
 namespace AssemblyCSharp.TrackObjects
 {

@@ -1,6 +1,6 @@
 using UnityEngine;
 using AssemblyCSharp;
-using AssemblyCSharp.NetworkCommunication.GTMobileCommands;
+using static AssemblyCSharp.NetworkCommunication.GTMobileCommands;
 
 namespace AssemblyCSharp.TrackObjects
 {

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using AssemblyCSharp;
-using AssemblyCSharp.NetworkCommunication.GTMobileCommands;
+using static AssemblyCSharp.NetworkCommunication.GTMobileCommands;
 
 namespace AssemblyCSharp.TrackObjects
 {

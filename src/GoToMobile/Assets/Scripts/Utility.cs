@@ -3,7 +3,7 @@ using System.Net.Sockets;
 using System.Linq;
 using UnityEngine;
 using AssemblyCSharp.NetworkCommunication;
-using AssemblyCSharp.NetworkCommunication.GTMobileCommands;
+using static AssemblyCSharp.NetworkCommunication.GTMobileCommands;
 using AssemblyCSharp.TrackObjects;
 using AssemblyCSharp.Track;
 

@@ -5,7 +5,7 @@ namespace AssemblyCSharp.States
     using System.Linq;
     using System.Text;
     using AssemblyCSharp.NetworkCommunication;
-    using AssemblyCSharp.NetworkCommunication.GTMobileCommands;
+    using static AssemblyCSharp.NetworkCommunication.GTMobileCommands;
     using AssemblyCSharp.Scripts;
     using AssemblyCSharp.Track;
     using AssemblyCSharp.TrackHelper;
@@ -1454,7 +1454,7 @@ namespace AssemblyCSharp.States
                 if (localTurnWithSameId != null)
                 {
                     localTurnWithSameId.Id = commandUnpacked.TurnId;
-                    localTurnWithSameId.State = commandUnpacked.IsStraight ? TurnStates.STRAIGHT : TurnStates.CURVED;
+                    localTurnWithSameId.State = commandUnpacked.IsStraight ? TurnStates.STRAIGHT : TurnStates.TURN;
                     localTurnWithSameId.Name = commandUnpacked.TurnName;
                     Vector3 posLastFrame = localTurnWithSameId.Position;
                     localTurnWithSameId.Position = Utility.ConvertToLeftHandedCoordinateSet(commandUnpacked.X, commandUnpacked.Y, commandUnpacked.Z);
