@@ -41,6 +41,24 @@ namespace GTMobile.Tests
 		}
 
 		[Fact]
+		public void J3_FindThePcByItsAddress()
+		{
+			using (var app = new AppSession())
+			{
+				app.Until("Find computer manually");
+				app.Click("Find computer manually");
+				var field = app.Until("192.168.0.x").Single(c => c.Kind == "TextField");
+				app.Click("Search");
+				Assert.Contains(app.Show(), c => c.Kind == "TextField" && c.Value == field.Value);
+				app.Click(field.Value);
+				app.Do("type 127.0.0.1");
+				app.Click("Search");
+				app.Until("Searched");
+				app.Until("GT-LAYOUT-PC");
+			}
+		}
+
+		[Fact]
 		public void J4_ConnectLoadsTheLayoutAndOpensTheMainScreen()
 		{
 			using (var app = new AppSession())

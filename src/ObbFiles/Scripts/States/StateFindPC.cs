@@ -91,6 +91,7 @@ namespace AssemblyCSharp.States
             }
 
             CalculateDisplayAreas();
+            TimeToShowResponses = DateTime.Now.AddSeconds(AwaitingResponseMaxTimeSec);
 
             for (int i = 0; i < DrawComputersFound.Length; i++)
             {
@@ -644,6 +645,7 @@ namespace AssemblyCSharp.States
             switch(currentState)
             {
                 case State.RequestingComputers:
+                    SearchTakesLongerThanExpected = DateTime.Now > TimeToShowResponses;
                     if (ipsToTest.Count > 0)
                     {
                         int ipToTest = ipsToTest.Dequeue();
