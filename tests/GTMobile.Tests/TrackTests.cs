@@ -117,6 +117,10 @@ namespace GTMobile.Tests
 				.Select(g => g.GetComponent<MeshFilter>().mesh.vertices.Length).OrderBy(n => n);
 			// two vertices a point: the spur's 3 points, the ring's 4 and the loop's 4, each closed with its first point again
 			Assert.Equal(new[] { 6, 10, 10 }, vertexCounts);
+			// the loop's run passes every loop point: each point is the middle of a vertex pair
+			var loopVertices = Player.LiveGameObjects.Where(g => g.name == "Track part").Select(g => g.GetComponent<MeshFilter>().mesh.vertices).Single(v => v[0].z == 10);
+			var middles = Enumerable.Range(0, loopVertices.Length / 2).Select(i => (loopVertices[2 * i] + loopVertices[2 * i + 1]) * 0.5f).ToList();
+			Assert.All(loop, point => Assert.Contains(middles, m => m == point.Position));
 			Assert.Equal(new Vector3(100, 50, 5), Main.SystemModel.CenterOfTrack);
 		}
 	}

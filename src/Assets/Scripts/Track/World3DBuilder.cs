@@ -453,7 +453,7 @@ namespace AssemblyCSharp.Track
 						S = (S.Connections.Last());
 					}
 					
-					extract.Add(S);
+					extract.Add(A);
 					if (!DoesConnectionExist(A, S, createdConnections))	
 						SetCreatedConnection(A, S, createdConnections);
 				}
