@@ -73,6 +73,42 @@ namespace GTMobile.Tests
 			return controls;
 		}
 
+		/// <summary>Runs frames (a show each) until the controls meet the condition, and gives them.</summary>
+		public List<Control> WaitFor(Func<List<Control>, bool> condition, string what, int seconds = 20)
+		{
+			var watch = Stopwatch.StartNew();
+			while (watch.Elapsed.TotalSeconds < seconds)
+			{
+				var controls = Show();
+				if (condition(controls))
+				{
+					return controls;
+				}
+			}
+			throw new Xunit.Sdk.XunitException("not shown: " + what);
+		}
+
+		/// <summary>Runs frames (a scene each) until the objects meet the condition, and gives them.</summary>
+		public List<string> WaitForScene(Func<List<string>, bool> condition, string what, int seconds = 20)
+		{
+			var watch = Stopwatch.StartNew();
+			while (watch.Elapsed.TotalSeconds < seconds)
+			{
+				var scene = Scene();
+				if (condition(scene))
+				{
+					return scene;
+				}
+			}
+			throw new Xunit.Sdk.XunitException("not in the scene: " + what);
+		}
+
+		/// <summary>A finger taps the centre of the control.</summary>
+		public void Tap(Control control)
+		{
+			Do("tap " + control.Centre);
+		}
+
 		public void Click(string text)
 		{
 			Do("click " + text);
