@@ -76,31 +76,27 @@ namespace GTMobile.Tests
 		/// <summary>Runs frames (a show each) until the controls meet the condition, and gives them.</summary>
 		public List<Control> WaitFor(Func<List<Control>, bool> condition, string what, int seconds = 20)
 		{
-			var watch = Stopwatch.StartNew();
-			while (watch.Elapsed.TotalSeconds < seconds)
-			{
-				var controls = Show();
-				if (condition(controls))
-				{
-					return controls;
-				}
-			}
-			throw new Xunit.Sdk.XunitException("not shown: " + what);
+			return Poll(Show, condition, "not shown: " + what, seconds);
 		}
 
 		/// <summary>Runs frames (a scene each) until the objects meet the condition, and gives them.</summary>
 		public List<string> WaitForScene(Func<List<string>, bool> condition, string what, int seconds = 20)
 		{
+			return Poll(Scene, condition, "not in the scene: " + what, seconds);
+		}
+
+		static T Poll<T>(Func<T> read, Func<T, bool> condition, string failure, int seconds)
+		{
 			var watch = Stopwatch.StartNew();
 			while (watch.Elapsed.TotalSeconds < seconds)
 			{
-				var scene = Scene();
-				if (condition(scene))
+				var result = read();
+				if (condition(result))
 				{
-					return scene;
+					return result;
 				}
 			}
-			throw new Xunit.Sdk.XunitException("not in the scene: " + what);
+			throw new Xunit.Sdk.XunitException(failure);
 		}
 
 		/// <summary>A finger taps the centre of the control.</summary>
