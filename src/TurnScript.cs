@@ -57,7 +57,7 @@ namespace AssemblyCSharp.Scripts
 
         private void UpdateVisibleTurnState()
         {
-            if (Turn.State != lastTurnState)
+            if (Turn.State != lastTurnState || !isActive)
             {
                 if (PositionIsInvalid(Turn.Position))
                 {
@@ -136,17 +136,17 @@ namespace AssemblyCSharp.Scripts
 
             Vector3 b1 = TrackPoint.Position - tp1.Position;
             b1.Normalize();
-            b1 = new Vector3(b1.y, -b1.x, -b1.z);
+            b1 = new Vector3(b1.y, -b1.x, 0).normalized;
 			b1.Scale(new Vector3( GameConstants.HalfTrackWidthInMM/4, GameConstants.HalfTrackWidthInMM/4, GameConstants.HalfTrackWidthInMM/4));
 
             Vector3 b2 = tp2.Position - TrackPoint.Position;
             b2.Normalize();
-            b2 = new Vector3(b2.y, -b2.x, -b2.z);
+            b2 = new Vector3(b2.y, -b2.x, 0).normalized;
 			b2.Scale(new Vector3( GameConstants.HalfTrackWidthInMM/4, GameConstants.HalfTrackWidthInMM/4, GameConstants.HalfTrackWidthInMM/4));
 
             Vector3 b3 = tp3.Position - TrackPoint.Position;
             b3.Normalize();
-            b3 = new Vector3(b3.y, -b3.x, -b3.z);
+            b3 = new Vector3(b3.y, -b3.x, 0).normalized;
 			b3.Scale(new Vector3( GameConstants.HalfTrackWidthInMM/4, GameConstants.HalfTrackWidthInMM/4, GameConstants.HalfTrackWidthInMM/4));
 
             Vertice tp1v1 = null, tp1v2 = null, tp2v1 = null, tp2v2 = null, tp3v1 = null, tp3v2 = null, tp4v1 = null, tp4v2 = null;

@@ -23,12 +23,12 @@ namespace GTMobile.Tests
 		readonly List<string> serverLines = new List<string>();
 		public readonly string Folder;
 
-		public AppSession(bool withServer = true, string folder = null)
+		public AppSession(bool withServer = true, string folder = null, string layout = null)
 		{
 			Folder = folder ?? Directory.CreateTempSubdirectory("gtmobile").FullName;
 			if (withServer)
 			{
-				server = Start("GTServer", Path.Combine(Root, "stubs", "GTServer", "layout.json"));
+				server = Start("GTServer", layout ?? Path.Combine(Root, "stubs", "GTServer", "layout.json"));
 				server.OutputDataReceived += (s, e) => { if (e.Data != null) lock (serverLines) { serverLines.Add(e.Data); } };
 				server.BeginOutputReadLine();
 				WaitForServer("Listening on");

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -24,10 +25,14 @@ namespace GTMobile.Tests
 		[Fact]
 		public void J2_DiscoveryFindsThePcStandIn()
 		{
-			using (var app = new AppSession())
+			// a name that makes the answer longer than 100 bytes
+			var name = "GT-LAYOUT-PC of the model railway club: the main line, the harbour branch and the goods yard in the basement";
+			var layout = Path.Combine(Directory.CreateTempSubdirectory("gtmobile").FullName, "layout.json");
+			File.WriteAllText(layout, File.ReadAllText(Path.Combine(AppSession.Root, "stubs", "GTServer", "layout.json")).Replace("GT-LAYOUT-PC", name));
+			using (var app = new AppSession(layout: layout))
 			{
 				var computers = app.Until("Connect to").Where(c => c.Name.StartsWith("Connect to")).ToList();
-				Assert.Equal(@"Connect to\nGT-LAYOUT-PC\n(127.0.0.1:9813)", Assert.Single(computers).Name);
+				Assert.Equal(@"Connect to\n" + name + @"\n(127.0.0.1:9813)", Assert.Single(computers).Name);
 			}
 		}
 
@@ -295,6 +300,8 @@ namespace GTMobile.Tests
 					Assert.Contains(scene, l => l.StartsWith(model + "\t"));
 				}
 				Assert.Contains("#00FF00FF", Part(scene, "Signal S1", "GreenLamp"));
+				var turnout = new[] { "Turn W1 straight", "Turn W1 turned" }.Select(name => scene.First(l => l.StartsWith(name + "\t")));
+				Assert.Single(turnout, l => l.Contains("renderer on"));
 
 				app.Click("Signals");
 				app.Click("traffic_light_icon_green");

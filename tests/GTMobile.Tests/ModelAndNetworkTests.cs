@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using AssemblyCSharp;
 using AssemblyCSharp.NetworkCommunication;
+using AssemblyCSharp.States;
 using AssemblyCSharp.TrackObjects;
 using Xunit;
 using static AssemblyCSharp.NetworkCommunication.GTMobileCommands;
@@ -58,6 +59,27 @@ namespace GTMobile.Tests
 			Assert.Equal(new[] { "A1", "A2" }, Main.SystemModel.Automations.Select(a => a.Id));
 			Assert.Same(known, Main.SystemModel.Automations[0]);
 			Assert.Equal(("Loop", AutomationState.On), (known.Name, known.State));
+		}
+
+		[Fact]
+		public void FrameDataNamingAnUnknownSignalStillUpdatesTheKnownSignalsAndVehicles()
+		{
+			Main.SystemModel = new SystemModel();
+			var signal = new Signal("S1", false);
+			Main.SystemModel.Signals.Add(signal);
+			var vehicle = new Vehicle(new ServerResponseVehicle { VehicleId = "V1" }) { GUIState = VehicleInGUIStates.Normal };
+			Main.SystemModel.Vehicles.Add(vehicle);
+			var frame = new ServerResponseFrameData();
+			frame.AddSignalData("S9", true);
+			frame.AddSignalData("S1", true);
+			frame.AddVehicleData("V1", 0, 0, 0, 1, 0, 0, 0, true, 5, false);
+			var state = new StateMain();
+
+			state.OnCommandReceived(frame, null, null);
+			state.Update(false);
+
+			Assert.Equal(SignalStates.RED, signal.State);
+			Assert.Equal(5, vehicle.Speed);
 		}
 
 		[Fact]

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using AssemblyCSharp;
+using AssemblyCSharp.Scripts;
 using AssemblyCSharp.Track;
 using AssemblyCSharp.TrackObjects;
 using UnityEngine;
@@ -122,6 +123,52 @@ namespace GTMobile.Tests
 			var middles = Enumerable.Range(0, loopVertices.Length / 2).Select(i => (loopVertices[2 * i] + loopVertices[2 * i + 1]) * 0.5f).ToList();
 			Assert.All(loop, point => Assert.Contains(middles, m => m == point.Position));
 			Assert.Equal(new Vector3(100, 50, 5), Main.SystemModel.CenterOfTrack);
+		}
+
+		[Fact]
+		public void Build3DTrackOnAGradientKeepsTheStripLevelAndPutsTheLayerPlaneBelowTheUpperLevel()
+		{
+			// A line: four points on each of the heights 100, 110, 120, a ramp through 130, 140, 150, four points on each of 160, 170, 180.
+			var heights = new[] { 100, 110, 120 }.SelectMany(z => Enumerable.Repeat(z, 4)).Concat(new[] { 130, 140, 150 })
+				.Concat(new[] { 160, 170, 180 }.SelectMany(z => Enumerable.Repeat(z, 4)));
+			var line = heights.Select((z, i) => Point(20 * i, 0, z)).ToArray();
+			Connect(line);
+			Main.SystemModel = new SystemModel();
+			Main.SystemModel.TrackPoints.AddRange(line);
+			GameConstants.ShowLayersIn3D = true;
+
+			World3DBuilder.Build3DTrack();
+			GameConstants.ShowLayersIn3D = false;
+
+			var vertices = Player.LiveGameObjects.Single(g => g.name == "Track part").GetComponent<MeshFilter>().mesh.vertices;
+			var width = Vector3.Distance(vertices[0], vertices[1]);
+			for (int i = 0; i < vertices.Length; i += 2)
+			{
+				Assert.Equal(vertices[i].z, vertices[i + 1].z);
+				Assert.Equal(width, Vector3.Distance(vertices[i], vertices[i + 1]), 3);
+			}
+			Assert.Single(Player.LiveGameObjects, g => g.name == "Layer mesh at 150");
+		}
+
+		[Fact]
+		public void ATurnoutOnAGradientLiesLevelAcrossItsTrack()
+		{
+			TrackPoint junction = Point(0, 0, 10), opposite = Point(-80, 0, 0), straight = Point(80, 0, 20), turn = Point(80, 20, 20);
+			junction.Connections.AddRange(new[] { opposite, straight, turn });
+			Main.SystemModel = new SystemModel();
+			Main.SystemModel.TrackPoints.AddRange(new[] { junction, opposite, straight, turn });
+			var turnout = new GameObject("turnout");
+			turnout.AddComponent<ParticleSystem>();
+			turnout.AddComponent<TurnScript>().Turn = new Turn("W9", TurnStates.STRAIGHT) { Position = junction.Position };
+
+			Player.RunFrame(0.1f);
+			GameObject.Destroy(turnout);
+
+			var vertices = Player.LiveGameObjects.Single(g => g.name == "Turn W9 straight").GetComponent<MeshFilter>().mesh.vertices;
+			for (int i = 0; i < vertices.Length; i += 2)
+			{
+				Assert.Equal(vertices[i].z, vertices[i + 1].z);
+			}
 		}
 	}
 }

@@ -417,6 +417,7 @@ namespace AssemblyCSharp.NetworkCommunication
 
 				var dataBuffer = new List<byte>();
 
+				responseBuffer = new byte[messageLength];
 				var bytesJustRead = stream.Read(responseBuffer, 0, messageLength);
 				for (var i = 0; i < bytesJustRead; i++)
 				{

@@ -210,7 +210,7 @@ namespace AssemblyCSharp.Track
 					trackDirection.Normalize();
 
 					//Calculating vector perpendicular to the track
-					Vector3 perpendicularDirection = new Vector3(trackDirection.y, -trackDirection.x, -trackDirection.z);
+					Vector3 perpendicularDirection = new Vector3(trackDirection.y, -trackDirection.x, 0).normalized;
 					perpendicularDirection.Scale(new Vector3(Scale * (GameConstants.HalfTrackWidthInMM / 2f), Scale * (GameConstants.HalfTrackWidthInMM / 2f), Scale * (GameConstants.HalfTrackWidthInMM / 2f)));
 
 					//Creating points
@@ -289,20 +289,20 @@ namespace AssemblyCSharp.Track
 			for (int i = 0; i < numberOfPointsOnZValue.Length; i++)
 			{
 				if (numberOfPointsOnZValue[i] > threshhold)
-					bottomsOfLayer.Add((i * layerThickness) - ((int)((LowestZValueInGraph >= 0) ? LowestZValueInGraph : Mathf.Abs(LowestZValueInGraph))));
+					bottomsOfLayer.Add((i * layerThickness) + (int)LowestZValueInGraph);
 			}
 			
 			// find tops of layers
 			bool wasTrue = true;
 			for (int i = 0; i < numberOfPointsOnZValue.Length - 2; i++)
 			{
-				if (((i * layerThickness) - ((int)((LowestZValueInGraph >= 0) ? LowestZValueInGraph : Mathf.Abs(LowestZValueInGraph)))) <= bottomsOfLayer[0])
+				if (((i * layerThickness) + (int)LowestZValueInGraph) <= bottomsOfLayer[0])
 					wasTrue = true;
 				
 				if (numberOfPointsOnZValue[i] > threshhold && numberOfPointsOnZValue[i + 1] > threshhold && numberOfPointsOnZValue[i + 2] > threshhold)
 				{
 					if (wasTrue == false)
-						topsOfLayer.Add(((i) * layerThickness) - ((int)((LowestZValueInGraph >= 0) ? LowestZValueInGraph : Mathf.Abs(LowestZValueInGraph))) - layerThickness);
+						topsOfLayer.Add(((i) * layerThickness) + (int)LowestZValueInGraph - layerThickness);
 					wasTrue = true;
 				}
 				else

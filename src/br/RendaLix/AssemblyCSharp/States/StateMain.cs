@@ -1359,7 +1359,9 @@ namespace AssemblyCSharp.States
                     string sigId;
                     bool sigIsRed;
                     fd.GetSignalData(i, out sigId, out sigIsRed);
-                    Main.SystemModel.Signals.Find(s => s.Id == sigId).State = sigIsRed ? SignalStates.RED : SignalStates.GREEN;
+                    var frameSignal = Main.SystemModel.Signals.Find(s => s.Id == sigId);
+                    if (frameSignal != null)
+                        frameSignal.State = sigIsRed ? SignalStates.RED : SignalStates.GREEN;
                 }
 
                 List<Vehicle> vehiclesFound = new List<Vehicle>();
