@@ -60,7 +60,7 @@ public static class ResourceManager
 	public static Texture2D TextureStopButtonActive;
 	public static Texture2D TextureVehicleSpeedSliderDisabled; //Contains the texture for the disabled speed slider
 	public static GUIStyle GUIStyleSpeedSliderDisabled; //Contains the style details for the disabled speed slider
-	public static Texture2D[,] TextureFunctionButtons = new Texture2D[12, 2]; //Contains the array of all function buttons. Array may need to resize 9-28
+	public static Texture2D[,] TextureFunctionButtons = new Texture2D[NumberOfFunctionButtons, 2]; //Contains the array of all function buttons. Array may need to resize 9-28
 	public static Texture2D TextureMainMenuHeadlineUnderline; //Contains image that is the underline of the menu headlines
 	public static GameObject ModelSignal;//Contains signal model without any form of projection onto a screen
 	public static GameObject ModelTrain; //Contains the model of a train
@@ -77,8 +77,8 @@ public static class ResourceManager
 	public static Shader ShaderTransparentBumpedDiffuse;
 	public static Texture2D TextureCheckMark;//Contains checkmark image
 	public static Dictionary<string, Texture2D> FlagDictionary = new Dictionary<string, Texture2D>(); //Contains keys with strings which represent different languages and values with flags for that language
-	public static Texture2D[] TextureLoadingSequence = new Texture2D[12]; //Contains the array of all animation images for the loading goes here.
-	public static Texture2D[] TextureGreenWaves = new Texture2D[11];  //Contains the array of all green waves.
+	public static Texture2D[] TextureLoadingSequence = new Texture2D[NumberOfLoadingSequenceImages]; //Contains the array of all animation images for the loading goes here.
+	public static Texture2D[] TextureGreenWaves = new Texture2D[NumberOfGreenWavesImages];  //Contains the array of all green waves.
 	public static Texture2D Texture1x1Customizable;
 	public static GUIStyle GUIStyleTexture1x1Customizable;
 	public static GUIStyle GUIStyleHighligtedBox; //GUIStyle for highlighted boxes
@@ -122,8 +122,8 @@ public static class ResourceManager
 
 		for(int i = 0; i < ResourceManager.NumberOfFunctionButtons; i++)
 		{
-			ResourceManager.TextureFunctionButtons [(int)i, 0] = (Texture2D)Resources.Load("f" + (int)i + "_icon_on");
-			ResourceManager.TextureFunctionButtons [(int)i, 1] = (Texture2D)Resources.Load("f" + (int)i + "_icon_off");
+			ResourceManager.TextureFunctionButtons [i, 0] = (Texture2D)Resources.Load("f" + i + "_icon_on");
+			ResourceManager.TextureFunctionButtons [i, 1] = (Texture2D)Resources.Load("f" + i + "_icon_off");
 		}
 
 		ResourceManager.TextureVehicleDrivingActive = (Texture2D)Resources.Load ("stearingWheelActive");
@@ -221,12 +221,12 @@ public static class ResourceManager
 		//Load Loading sequence animation sequence images
 		for(int i = 0; i < ResourceManager.NumberOfLoadingSequenceImages; i++)
 		{
-			ResourceManager.TextureLoadingSequence[(int)i] = (Texture2D)Resources.Load("load-"+(int)i);
+			ResourceManager.TextureLoadingSequence[i] = (Texture2D)Resources.Load("load-"+i);
 		}
 		//Load Green waves images
 		for (int i = 0; i < ResourceManager.NumberOfGreenWavesImages; i++)
 		{
-			ResourceManager.TextureGreenWaves [(int)i] = (Texture2D)Resources.Load ("GreenWaves/" + (i*5).ToString ("00") + "Green");
+			ResourceManager.TextureGreenWaves [i] = (Texture2D)Resources.Load ("GreenWaves/" + (i*5).ToString ("00") + "Green");
 		}
 
 		ResourceManager.TextureSignalGroundGreen = (Texture2D)Resources.Load ("SignalGreenGround"); 

@@ -103,7 +103,7 @@ namespace AssemblyCSharp.NetworkCommunication
 		{
 			get
 			{
-				return Math.Min(HostProtocolVersion, 7);
+				return Math.Min(HostProtocolVersion, GTMobileCommands.ProtocolVersion);
 			}
 		}
 		#endregion

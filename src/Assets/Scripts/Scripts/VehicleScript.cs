@@ -201,7 +201,7 @@ namespace AssemblyCSharp.Scripts
                 transform.position = Vector3.Lerp(CurrentPosition, PredictedPosition, (float)Math.Min((Time.deltaTime / (GameConstants.FrameDataUpdateIntervalSec)), 1.0));
 
                 // ------ calculate rotation angle relative to 2 frames given vectors
-                float angle = (float)(System.Math.Atan2((double)Vehicle.DirectionX, (double)Vehicle.DirectionY) * 180 / Math.PI + 90);
+                float angle = (float)(System.Math.Atan2(Vehicle.DirectionX, Vehicle.DirectionY) * 180 / Math.PI + 90);
                 transform.rotation = Quaternion.AngleAxis(angle, Vector3.forward);
             }
         }

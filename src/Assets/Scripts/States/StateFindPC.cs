@@ -649,7 +649,7 @@ namespace AssemblyCSharp.States
                     if (ipsToTest.Count > 0)
                     {
                         int ipToTest = ipsToTest.Dequeue();
-                        var devDiscRequest = new GTMobileCommands.DeviceDiscovery("GTMobile", 7);
+                        var devDiscRequest = new GTMobileCommands.DeviceDiscovery("GTMobile", GTMobileCommands.ProtocolVersion);
 
                         GTMobileCommunication.SendCommandWithoutWaitingForReply(devDiscRequest, GTMobileCommunication.GetUrlFromSubNetAddress(ipToTest));
                     }

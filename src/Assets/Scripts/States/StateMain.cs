@@ -337,7 +337,7 @@ namespace AssemblyCSharp.States
                     else if (GameConstants.IsPhone)
                     {
                         GUI.DrawTexture(new Rect(0, 30f * GameConstants.PhoneScale, GameConstants.ScreenWidth, 50f / GameConstants.PhoneScale), ResourceManager.TextureBackgroundFill);
-                        if (GUI.Button(new Rect(0, 00, Math.Max(GameConstants.ScreenWidth / 4, 100), 50f / GameConstants.PhoneScale), string.Empty, ResourceManager.GUIStyleCommandStopButton))
+                        if (GUI.Button(new Rect(0, 0, Math.Max(GameConstants.ScreenWidth / 4, 100), 50f / GameConstants.PhoneScale), string.Empty, ResourceManager.GUIStyleCommandStopButton))
                         {
                             GTMobileCommunication.EnqueueCommand(new GenericCommand(GTMobileCommandType.StopAll));
                         }
@@ -375,19 +375,19 @@ namespace AssemblyCSharp.States
 
                                 break;
                             case PhoneMenuStates.Turns:
-                                ShowMenuHeadline(Localizer.GetString(StringConstants.Texts.MenuHeadlineTurns), position2, GameConstants.ScreenWidth, 2);
+                                ShowMenuHeadline(Localizer.GetString(StringConstants.Texts.MenuHeadlineTurns), position2, GameConstants.ScreenWidth, GameConstants.PhoneScale);
 
                                 ShowTurnsOnScreen(Main.SystemModel.Turns, new Vector2(10, position2.y + SizeOfHeadline.y + SizeOfHeadlineUnderline.y + 5), GameConstants.ScreenWidth - 20, GameConstants.PhoneScale);
                        
                                 break;
                             case PhoneMenuStates.Vehicles:
-                                ShowMenuHeadline(Localizer.GetString(StringConstants.Texts.MenuHeadlineVehicles), position2, GameConstants.ScreenWidth, 2);
+                                ShowMenuHeadline(Localizer.GetString(StringConstants.Texts.MenuHeadlineVehicles), position2, GameConstants.ScreenWidth, GameConstants.PhoneScale);
 
                                 ShowVehiclesOnScreen(Main.SystemModel.Vehicles, new Vector2(10, position2.y + SizeOfHeadline.y + SizeOfHeadlineUnderline.y + 5), GameConstants.ScreenWidth - 20, false, GameConstants.PhoneScale);
                         
                                 break;
                             case PhoneMenuStates.Automations:
-                                ShowMenuHeadline(Localizer.GetString(StringConstants.Texts.MenuHeadlineAutomations), position2, GameConstants.ScreenWidth, 2);
+                                ShowMenuHeadline(Localizer.GetString(StringConstants.Texts.MenuHeadlineAutomations), position2, GameConstants.ScreenWidth, GameConstants.PhoneScale);
 
                                 ShowAutomationsOnScreen(Main.SystemModel.Automations, new Vector2(10, position2.y + SizeOfHeadline.y + SizeOfHeadlineUnderline.y + 5), GameConstants.ScreenWidth - 20, GameConstants.PhoneScale);
 
@@ -445,7 +445,7 @@ namespace AssemblyCSharp.States
             GUI.enabled = true;
 
             Utility.DrawMenuSeperator(new Rect(position.xMin + 30 + position.width / 4 + 10, position.yMin + 15, 1, position.height - 30));
-            for (int i = 0; i < 12; i++)
+            for (int i = 0; i < ResourceManager.NumberOfFunctionButtons; i++)
             {
                 var itemInLine = i % 6;
                 var line = i / 6;
@@ -764,7 +764,7 @@ namespace AssemblyCSharp.States
                 GUI.enabled = false;
             }
             
-            for (int i = 0; i < 12; i++)
+            for (int i = 0; i < ResourceManager.NumberOfFunctionButtons; i++)
             {
                 var itemInLine = i % 6;
                 var line = i / 6;

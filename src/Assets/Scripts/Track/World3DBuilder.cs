@@ -594,7 +594,7 @@ namespace AssemblyCSharp.Track
 			GameObject origVehicleObj = ResourceManager.ModelTurn;
 			GameObject vehicleObj = GameObject.Find("Turn " + t.Id) ?? GameObject.Instantiate(origVehicleObj);
 			
-			TrackPoint temp = TrackHelper.TrackHelper.FindClosestTrackPoint(Main.SystemModel.TrackPoints, t.Position, (double)1000, tp => tp.Connections.Count == 3);
+			TrackPoint temp = TrackHelper.TrackHelper.FindClosestTrackPoint(Main.SystemModel.TrackPoints, t.Position, 1000, tp => tp.Connections.Count == 3);
 
             if (temp != null)
             {

@@ -40,7 +40,7 @@ namespace AssemblyCSharp.TrackObjects
 
             Position = Utility.ConvertToLeftHandedCoordinateSet(new Vector3(gtmcs.X, gtmcs.Y, gtmcs.Z));
 
-            Rotation = (int)gtmcs.Rotation;
+            Rotation = gtmcs.Rotation;
             VirtualSignal = gtmcs.IsVirtual;
             PointSignal = gtmcs.IsPointSignal;
             Name = gtmcs.Name;
