@@ -40,8 +40,7 @@ namespace AssemblyCSharp
 
         public static void ClearAllSignalModels()
         {
-            GameObject[] SignalModels = new GameObject[GameObject.FindGameObjectsWithTag("Signal").Length];
-            SignalModels = GameObject.FindGameObjectsWithTag("Signal");
+            GameObject[] SignalModels = GameObject.FindGameObjectsWithTag("Signal");
 
             foreach (var signalModel in SignalModels)
             {
@@ -51,8 +50,7 @@ namespace AssemblyCSharp
 
         public static void ClearAllTurnModels()
         {
-            GameObject[] TurnModels = new GameObject[GameObject.FindGameObjectsWithTag("Turn").Length];
-            TurnModels = GameObject.FindGameObjectsWithTag("Turn");
+            GameObject[] TurnModels = GameObject.FindGameObjectsWithTag("Turn");
 
             foreach (var turnModel in TurnModels)
             {
@@ -62,8 +60,7 @@ namespace AssemblyCSharp
 
         public static void ClearAllVehicleModels()
         {
-            GameObject[] VehicleModels = new GameObject[GameObject.FindGameObjectsWithTag("Vehicle").Length];
-            VehicleModels = GameObject.FindGameObjectsWithTag("Vehicle");
+            GameObject[] VehicleModels = GameObject.FindGameObjectsWithTag("Vehicle");
 
             foreach (var vehicleModel in VehicleModels)
             {

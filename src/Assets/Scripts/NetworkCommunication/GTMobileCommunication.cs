@@ -404,7 +404,7 @@ namespace AssemblyCSharp.NetworkCommunication
 				//[2..5] message length in bytes
 				//[6..7] marker repeated
 				const int totalHeaderLength = 8;
-				var bytes = stream.Read(responseBuffer, 0, totalHeaderLength);
+				stream.Read(responseBuffer, 0, totalHeaderLength);
 
 				var messageLength = 0;
 				if (responseBuffer[0] == 171 && // !   (binary 171). I don't want to write this as a char in case of encoding problems.
@@ -450,7 +450,7 @@ namespace AssemblyCSharp.NetworkCommunication
 					try
 					{
 						dataBuffer.Clear();
-						var bytes = stream.Read(responseBuffer, 0, 8);
+						stream.Read(responseBuffer, 0, 8);
 
 						var messageLength = 0;
 						if (responseBuffer[0] == 171 && // !   (binary 171). I don't want to write this as a char in case of encoding problems.

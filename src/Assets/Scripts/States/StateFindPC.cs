@@ -373,23 +373,21 @@ namespace AssemblyCSharp.States
             {
                 manualIpAddress = Localizer.GetString(StringConstants.Texts.ExampleIP);
             }
-            var exampleIP = manualIpAddress;
 
-            exampleIP = GUI.TextField(new Rect(location.x + location.size.x / 2 - 75, 275, 150, 50), exampleIP, 15);
-            manualIpAddress = exampleIP;
+            manualIpAddress = GUI.TextField(new Rect(location.x + location.size.x / 2 - 75, 275, 150, 50), manualIpAddress, 15);
 
             IPAddress parsedIp;
             if (GUI.Button(new Rect(location.x + location.size.x / 2 - 50, 350, 100, 50), Localizer.GetString(StringConstants.Texts.Search)))
             {
-                if (IPAddress.TryParse(exampleIP, out parsedIp))
+                if (IPAddress.TryParse(manualIpAddress, out parsedIp))
                 {
-                    var splitedIPAddresses = exampleIP.Split('.');
+                    var splitedIPAddresses = manualIpAddress.Split('.');
                     GTMobileCommunication.baseIpWithoutSubNet = string.Format("{0}.{1}.{2}.", splitedIPAddresses);
                     foreach (var ip in GetIpRangeToTest(GTMobileCommunication.MySubNetAddress))
                     {
                         ipsToTest.Enqueue(ip);
                     }
-                    GameConstants.ManualIP = exampleIP;
+                    GameConstants.ManualIP = manualIpAddress;
                     currentState = State.RequestingComputers;
                 }
             }

@@ -1406,8 +1406,7 @@ namespace AssemblyCSharp.States
 
                 foreach (var vehicle in Main.SystemModel.Vehicles)
                 {
-                    var tmpVehicle = vehicle;
-                    if (vehiclesFound.FirstOrDefault(vx => vx.Id == tmpVehicle.Id) == null)
+                    if (vehiclesFound.FirstOrDefault(vx => vx.Id == vehicle.Id) == null)
                     {
                         vehicle.GUIState = VehicleInGUIStates.Minimized;
                         vehicle.HighlightedInGUI = false;

@@ -205,8 +205,7 @@ namespace AssemblyCSharp.Track
 					else
 						continue;
 					
-					Vector3 temp = (i + 1 < tpList.Count) ? (tpNext.Position - tp.Position) : (tp.Position - tpNext.Position);
-					Vector3 trackDirection = new Vector3(temp.x, temp.y, temp.z);
+					Vector3 trackDirection = (i + 1 < tpList.Count) ? (tpNext.Position - tp.Position) : (tp.Position - tpNext.Position);
 					trackDirection.Normalize();
 
 					//Calculating vector perpendicular to the track
@@ -239,8 +238,7 @@ namespace AssemblyCSharp.Track
 				Vector3[] tVerticeArray = new Vector3[tVertices.Count];
 				int[] tTriangleArray = new int[tTriangles.Count * 3];
 				Vector2[] tUVArray = new Vector2[tVertices.Count];
-				Color[] tColorArray = new Color[tVertices.Count];
-				tColorArray = tColors.ToArray();
+				Color[] tColorArray = tColors.ToArray();
 
 				#region Mesh generation
 				GenerateGraphicArrays(tVerticeArray, tTriangleArray, tUVArray, tVertices, tTriangles, tUVs);
