@@ -23,7 +23,7 @@ namespace AssemblyCSharp.NetworkCommunication
 		/// <summary>
 		/// Initial capacity of the queue with commands that are waiting to be sent.
 		/// </summary>
-		private const int MaxQueuedCommands = 20;
+		private const int InitialQueueCapacity = 20;
 		
 		/// <summary>
 		/// The currently assigned IP. All commands will be sent for this IP.
@@ -43,7 +43,7 @@ namespace AssemblyCSharp.NetworkCommunication
 		/// <summary>
 		/// Shared queue with commands that has to be sent.
 		/// </summary>
-		private static Queue<IGTMobileCommand> sendQueue = new Queue<IGTMobileCommand>(MaxQueuedCommands);
+		private static Queue<IGTMobileCommand> sendQueue = new Queue<IGTMobileCommand>(InitialQueueCapacity);
 
 		/// <summary>
 		/// Gets the last command sent so we can know what sort of response to expect next.

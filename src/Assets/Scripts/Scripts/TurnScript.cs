@@ -41,10 +41,10 @@ namespace AssemblyCSharp.Scripts
 
                 turnGameObjectStraight.tag = "Turn";
                 turnGameObjectTurned.tag = "Turn";
-                Mesh turnMesh = BuildGameObject( turnGameObjectTurned);
-                Mesh turnMesh2 = BuildGameObject( turnGameObjectStraight);
-                Generate3DTurnMeshes(ref turnGameObjectStraight, TurnStates.STRAIGHT, turnMesh);
-                Generate3DTurnMeshes(ref turnGameObjectTurned, TurnStates.TURN, turnMesh2);
+                Mesh turnedMesh = BuildGameObject( turnGameObjectTurned);
+                Mesh straightMesh = BuildGameObject( turnGameObjectStraight);
+                Generate3DTurnMeshes(ref turnGameObjectStraight, TurnStates.STRAIGHT, turnedMesh);
+                Generate3DTurnMeshes(ref turnGameObjectTurned, TurnStates.TURN, straightMesh);
 
                     lastTurnPos = Turn.Position;
                     lastTurnState = Turn.State;

@@ -58,7 +58,7 @@ namespace AssemblyCSharp.States
         /// <summary>
         /// Used for getting the number of commands to send to the GOT PC.
         /// </summary>
-        private Queue<GTMobileCommandType> ServerResponsesReceived = new Queue<GTMobileCommandType>();
+        private Queue<GTMobileCommandType> PendingRequests = new Queue<GTMobileCommandType>();
 
         /// <summary>
         /// Used for getting the number of requests send to the GOT PC - is used to allow user to see different data being requested.
@@ -119,7 +119,7 @@ namespace AssemblyCSharp.States
             }
         }
 
-        private Rect AddRectableObjects(Rect a, Rect b)
+        private Rect AddRects(Rect a, Rect b)
         {
             return new Rect(a.x + b.x, a.y + b.y, a.xMax + b.xMax, a.yMax + b.yMax);
         }
@@ -184,9 +184,9 @@ namespace AssemblyCSharp.States
                 Utility.DrawMainMenuHeadlineUnderline(new Rect(RectTabletDimensionsSettingsAreaGTPosition.x + 10, RectTabletDimensionsSettingsAreaGTPosition.y + 40, RectTabletDimensionsSettingsAreaGTPosition.size.x - 20, 5));
                 Utility.DrawMainMenuHeadlineUnderline(new Rect(RectTabletDimensionsAvailableComputersArea.x + 10, RectTabletDimensionsAvailableComputersArea.y + 40, RectTabletDimensionsAvailableComputersArea.size.x - 20, 5));
 
-                GUI.Label(AddRectableObjects(RectTabletDimensionsSettingsAreaGTCommand, rectanglePadding), Localizer.GetString(StringConstants.Texts.HeadlineApplicationSettingsGTCommand), ResourceManager.GUIStyleConnectingMenuHeadline);
-                GUI.Label(AddRectableObjects(RectTabletDimensionsSettingsAreaGTPosition, rectanglePadding), Localizer.GetString(StringConstants.Texts.HeadlineApplicationSettingsGTPosition), ResourceManager.GUIStyleConnectingMenuHeadline);
-                GUI.Label(AddRectableObjects(RectTabletDimensionsAvailableComputersArea, rectanglePadding), Localizer.GetString(StringConstants.Texts.HeadlineAvailableComputers), ResourceManager.GUIStyleConnectingMenuHeadline);
+                GUI.Label(AddRects(RectTabletDimensionsSettingsAreaGTCommand, rectanglePadding), Localizer.GetString(StringConstants.Texts.HeadlineApplicationSettingsGTCommand), ResourceManager.GUIStyleConnectingMenuHeadline);
+                GUI.Label(AddRects(RectTabletDimensionsSettingsAreaGTPosition, rectanglePadding), Localizer.GetString(StringConstants.Texts.HeadlineApplicationSettingsGTPosition), ResourceManager.GUIStyleConnectingMenuHeadline);
+                GUI.Label(AddRects(RectTabletDimensionsAvailableComputersArea, rectanglePadding), Localizer.GetString(StringConstants.Texts.HeadlineAvailableComputers), ResourceManager.GUIStyleConnectingMenuHeadline);
 
                 OnGUIGTCommandApplicationSettings(RectTabletDimensionsSettingsAreaGTCommand);
                 OnGUIGTPositionApplicationSettings(RectTabletDimensionsSettingsAreaGTPosition);
@@ -203,8 +203,8 @@ namespace AssemblyCSharp.States
                 Utility.DrawMainMenuHeadlineUnderline(new Rect(RectPhoneDimensionsAvailableComputersArea.x + 10, RectPhoneDimensionsAvailableComputersArea.y + 40, RectPhoneDimensionsAvailableComputersArea.size.x - 20, 5));
                 Utility.DrawMainMenuHeadlineUnderline(new Rect(RectPhoneDimensionsSettingsAreaGTCommand.x + 10, RectPhoneDimensionsSettingsAreaGTCommand.y + 40, RectPhoneDimensionsSettingsAreaGTCommand.size.x - 20, 5));
 
-                GUI.Label(AddRectableObjects(RectPhoneDimensionsAvailableComputersArea, rectanglePadding), Localizer.GetString(StringConstants.Texts.HeadlineAvailableComputers), ResourceManager.GUIStyleConnectingMenuHeadline);
-                GUI.Label(AddRectableObjects(RectPhoneDimensionsSettingsAreaGTCommand, rectanglePadding), Localizer.GetString(StringConstants.Texts.HeadlineApplicationSettingsGTCommand), ResourceManager.GUIStyleConnectingMenuHeadline);
+                GUI.Label(AddRects(RectPhoneDimensionsAvailableComputersArea, rectanglePadding), Localizer.GetString(StringConstants.Texts.HeadlineAvailableComputers), ResourceManager.GUIStyleConnectingMenuHeadline);
+                GUI.Label(AddRects(RectPhoneDimensionsSettingsAreaGTCommand, rectanglePadding), Localizer.GetString(StringConstants.Texts.HeadlineApplicationSettingsGTCommand), ResourceManager.GUIStyleConnectingMenuHeadline);
 
                 OnGUIGTCommandApplicationSettings(RectPhoneDimensionsSettingsAreaGTCommand);
                 OnGUIAvailableComputers(RectPhoneDimensionsAvailableComputersArea);
@@ -279,7 +279,7 @@ namespace AssemblyCSharp.States
 
                 GUI.Label(txtRect, itemName, ResourceManager.GUIStyleAvailableComputersMessageConnecting);
 
-                if (!ServerResponsesReceived.Contains(serverMessageRequest))
+                if (!PendingRequests.Contains(serverMessageRequest))
                 {
                     GUI.Label(spinnerRect, ResourceManager.TextureCheckMark, ResourceManager.GUIStyleAvailableComputersMessageConnecting);
                 }
@@ -310,7 +310,7 @@ namespace AssemblyCSharp.States
         {
             ipsToTest.Clear();
             listOfComputers.Clear();
-            ServerResponsesReceived.Clear();
+            PendingRequests.Clear();
             ServerMessageRequests.Clear();
             GTMobileCommunication.Init();
             Init();
@@ -333,8 +333,8 @@ namespace AssemblyCSharp.States
             {
                 var computer = listOfComputers[index];
                 // Check to see if a computer was selected.
-                bool isGood = DrawFoundComputers(index: index, count: listOfComputers.Count, computer: computer, location: GameConstants.IsPhone ? RectPhoneDimensionsAvailableComputersArea : RectTabletDimensionsAvailableComputersArea);
-                if (isGood)
+                bool isSelected = DrawFoundComputers(index: index, count: listOfComputers.Count, computer: computer, location: GameConstants.IsPhone ? RectPhoneDimensionsAvailableComputersArea : RectTabletDimensionsAvailableComputersArea);
+                if (isSelected)
                 {
                     host = listOfComputers[index];
                     int lastDigit = Convert.ToInt16(host.IP.Split('.')[3].Split(':')[0]);
@@ -662,28 +662,28 @@ namespace AssemblyCSharp.States
                 case State.ConnectingToComputer:
                     if (!AllCommandsEnqueued)
                     {
-                        ServerResponsesReceived.Clear();
+                        PendingRequests.Clear();
 
-                        ServerResponsesReceived.Enqueue(GTMobileCommandType.ClientRequestAutomations);
+                        PendingRequests.Enqueue(GTMobileCommandType.ClientRequestAutomations);
                         ServerMessageRequests.Add(GTMobileCommandType.ClientRequestAutomations);
-                        ServerResponsesReceived.Enqueue(GTMobileCommandType.ClientRequestSignals);
+                        PendingRequests.Enqueue(GTMobileCommandType.ClientRequestSignals);
                         ServerMessageRequests.Add(GTMobileCommandType.ClientRequestSignals);
-                        ServerResponsesReceived.Enqueue(GTMobileCommandType.ClientRequestTurns);
+                        PendingRequests.Enqueue(GTMobileCommandType.ClientRequestTurns);
                         ServerMessageRequests.Add(GTMobileCommandType.ClientRequestTurns);
-                        ServerResponsesReceived.Enqueue(GTMobileCommandType.ClientRequestVehicles);
+                        PendingRequests.Enqueue(GTMobileCommandType.ClientRequestVehicles);
                         ServerMessageRequests.Add(GTMobileCommandType.ClientRequestVehicles);
                         if (GameConstants.IsTablet)
                         {
-                            ServerResponsesReceived.Enqueue(GTMobileCommandType.ClientRequestTrackData);
+                            PendingRequests.Enqueue(GTMobileCommandType.ClientRequestTrackData);
                             ServerMessageRequests.Add(GTMobileCommandType.ClientRequestTrackData);
                         }
-                        GTMobileCommunication.EnqueueCommand(GTMobileCommands.CreateInstance(ServerResponsesReceived.Peek()));
+                        GTMobileCommunication.EnqueueCommand(GTMobileCommands.CreateInstance(PendingRequests.Peek()));
 
                         AllCommandsEnqueued = true;
                     }
                     else
                     {
-                        if (ServerResponsesReceived.Count == 0)
+                        if (PendingRequests.Count == 0)
                         {
                             World3DBuilder.UpdateMiscellaneous3DModels();
                             Main.StateManager.SetNextState(new StateMain());
@@ -740,9 +740,9 @@ namespace AssemblyCSharp.States
             switch (command.Type)
             {
                 case GTMobileCommandType.ServerResponseTrackData:
-                    var sctd = (TrackData)command;
+                    var trackData = (TrackData)command;
 
-                    Main.SystemModel.TrackPoints.AddRange(TrackHelper.TrackHelper.LoadFromBinary(sctd.Data));
+                    Main.SystemModel.TrackPoints.AddRange(TrackHelper.TrackHelper.LoadFromBinary(trackData.Data));
                     if (Main.SystemModel.TrackPoints.Count == 0)
                     {
                         GameConstants.IsGTCommand = true;
@@ -754,12 +754,12 @@ namespace AssemblyCSharp.States
                         GameConstants.IsGTPosition = true;
                     }
 
-                    if (ServerResponsesReceived.Peek() == GTMobileCommandType.ClientRequestTrackData)
+                    if (PendingRequests.Peek() == GTMobileCommandType.ClientRequestTrackData)
                     {
-                        ServerResponsesReceived.Dequeue();
-                        if (ServerResponsesReceived.Count > 0)
+                        PendingRequests.Dequeue();
+                        if (PendingRequests.Count > 0)
                         {
-                            GTMobileCommunication.EnqueueCommand(GTMobileCommands.CreateInstance(ServerResponsesReceived.Peek()));
+                            GTMobileCommunication.EnqueueCommand(GTMobileCommands.CreateInstance(PendingRequests.Peek()));
                         }
                     }
                     buildWorld = true;
@@ -767,12 +767,12 @@ namespace AssemblyCSharp.States
                 case GTMobileCommandType.ServerResponseVehicle:
                     Main.SystemModel.Vehicles.Add(new Vehicle((VehicleModel)command));
 
-                    if (ServerResponsesReceived.Peek() == GTMobileCommandType.ClientRequestVehicles)
+                    if (PendingRequests.Peek() == GTMobileCommandType.ClientRequestVehicles)
                     {
-                        ServerResponsesReceived.Dequeue();
-                        if (ServerResponsesReceived.Count > 0)
+                        PendingRequests.Dequeue();
+                        if (PendingRequests.Count > 0)
                         {
-                            GTMobileCommunication.EnqueueCommand(GTMobileCommands.CreateInstance(ServerResponsesReceived.Peek()));
+                            GTMobileCommunication.EnqueueCommand(GTMobileCommands.CreateInstance(PendingRequests.Peek()));
                         }
                     }
                     break;
@@ -783,56 +783,56 @@ namespace AssemblyCSharp.States
 
                     Main.SystemModel.Turns.Add(turn);
 
-                    if (ServerResponsesReceived.Peek() == GTMobileCommandType.ClientRequestTurns)
+                    if (PendingRequests.Peek() == GTMobileCommandType.ClientRequestTurns)
                     {
-                        ServerResponsesReceived.Dequeue();
-                        if (ServerResponsesReceived.Count > 0)
+                        PendingRequests.Dequeue();
+                        if (PendingRequests.Count > 0)
                         {
-                            GTMobileCommunication.EnqueueCommand(GTMobileCommands.CreateInstance(ServerResponsesReceived.Peek()));
+                            GTMobileCommunication.EnqueueCommand(GTMobileCommands.CreateInstance(PendingRequests.Peek()));
                         }
                     }
                     break;
                 case GTMobileCommandType.ServerResponseSignal:
                     Main.SystemModel.Signals.Add(new Signal((SignalModel)command));
 
-                    if (ServerResponsesReceived.Peek() == GTMobileCommandType.ClientRequestSignals)
+                    if (PendingRequests.Peek() == GTMobileCommandType.ClientRequestSignals)
                     {
-                        ServerResponsesReceived.Dequeue();
-                        if (ServerResponsesReceived.Count > 0)
+                        PendingRequests.Dequeue();
+                        if (PendingRequests.Count > 0)
                         {
-                            GTMobileCommunication.EnqueueCommand(GTMobileCommands.CreateInstance(ServerResponsesReceived.Peek()));
+                            GTMobileCommunication.EnqueueCommand(GTMobileCommands.CreateInstance(PendingRequests.Peek()));
                         }
                     }
                     break;
                 case GTMobileCommandType.ServerResponseBlock:
                     Main.SystemModel.Blocks.Add(new Block((BlockModel)command));
 
-                    if (ServerResponsesReceived.Peek() == GTMobileCommandType.ClientRequestBlocks)
+                    if (PendingRequests.Peek() == GTMobileCommandType.ClientRequestBlocks)
                     {
-                        ServerResponsesReceived.Dequeue();
-                        if (ServerResponsesReceived.Count > 0)
+                        PendingRequests.Dequeue();
+                        if (PendingRequests.Count > 0)
                         {
-                            GTMobileCommunication.EnqueueCommand(GTMobileCommands.CreateInstance(ServerResponsesReceived.Peek()));
+                            GTMobileCommunication.EnqueueCommand(GTMobileCommands.CreateInstance(PendingRequests.Peek()));
                         }
                     }
                     break;
                 case GTMobileCommandType.ServerResponseAutomation:
                     Main.SystemModel.Automations.Add(new Automation((AutomationModel)command));
 
-                    if (ServerResponsesReceived.Peek() == GTMobileCommandType.ClientRequestAutomations)
+                    if (PendingRequests.Peek() == GTMobileCommandType.ClientRequestAutomations)
                     {
-                        ServerResponsesReceived.Dequeue();
-                        if (ServerResponsesReceived.Count > 0)
+                        PendingRequests.Dequeue();
+                        if (PendingRequests.Count > 0)
                         {
-                            GTMobileCommunication.EnqueueCommand(GTMobileCommands.CreateInstance(ServerResponsesReceived.Peek()));
+                            GTMobileCommunication.EnqueueCommand(GTMobileCommands.CreateInstance(PendingRequests.Peek()));
                         }
                     }
                     break;
                 case GTMobileCommandType.Ok:
-                    ServerResponsesReceived.Dequeue();
-                    if (ServerResponsesReceived.Count > 0)
+                    PendingRequests.Dequeue();
+                    if (PendingRequests.Count > 0)
                     {
-                        GTMobileCommunication.EnqueueCommand(GTMobileCommands.CreateInstance(ServerResponsesReceived.Peek()));
+                        GTMobileCommunication.EnqueueCommand(GTMobileCommands.CreateInstance(PendingRequests.Peek()));
                     }
                     break;
                 default:

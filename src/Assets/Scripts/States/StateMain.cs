@@ -362,34 +362,34 @@ namespace AssemblyCSharp.States
                             this.CurrentPhoneMenuStates = PhoneMenuStates.Automations;
                         }
 
-                        Vector2 position2 = new Vector2(PositionOfCommandMenu.x, PositionOfCommandMenu.y + 50f / GameConstants.PhoneScale);
+                        Vector2 phoneMenuPosition = new Vector2(PositionOfCommandMenu.x, PositionOfCommandMenu.y + 50f / GameConstants.PhoneScale);
 
                         ShowMenuPrototype(new Vector2(0, 60), new Vector2(GameConstants.ScreenWidth, GameConstants.ScreenHeight), false);
                         
                         switch (CurrentPhoneMenuStates)
                         {
                             case PhoneMenuStates.Signals:
-                                ShowMenuHeadline(Localizer.GetString(StringConstants.Texts.MenuHeadlineSignals), position2, GameConstants.ScreenWidth, GameConstants.PhoneScale);
+                                ShowMenuHeadline(Localizer.GetString(StringConstants.Texts.MenuHeadlineSignals), phoneMenuPosition, GameConstants.ScreenWidth, GameConstants.PhoneScale);
 
-                                ShowSignalsOnScreen(Main.SystemModel.Signals, new Vector2(10, position2.y + SizeOfHeadline.y + SizeOfHeadlineUnderline.y + 5), GameConstants.ScreenWidth - 20, GameConstants.PhoneScale);
+                                ShowSignalsOnScreen(Main.SystemModel.Signals, new Vector2(10, phoneMenuPosition.y + SizeOfHeadline.y + SizeOfHeadlineUnderline.y + 5), GameConstants.ScreenWidth - 20, GameConstants.PhoneScale);
 
                                 break;
                             case PhoneMenuStates.Turns:
-                                ShowMenuHeadline(Localizer.GetString(StringConstants.Texts.MenuHeadlineTurns), position2, GameConstants.ScreenWidth, GameConstants.PhoneScale);
+                                ShowMenuHeadline(Localizer.GetString(StringConstants.Texts.MenuHeadlineTurns), phoneMenuPosition, GameConstants.ScreenWidth, GameConstants.PhoneScale);
 
-                                ShowTurnsOnScreen(Main.SystemModel.Turns, new Vector2(10, position2.y + SizeOfHeadline.y + SizeOfHeadlineUnderline.y + 5), GameConstants.ScreenWidth - 20, GameConstants.PhoneScale);
+                                ShowTurnsOnScreen(Main.SystemModel.Turns, new Vector2(10, phoneMenuPosition.y + SizeOfHeadline.y + SizeOfHeadlineUnderline.y + 5), GameConstants.ScreenWidth - 20, GameConstants.PhoneScale);
                        
                                 break;
                             case PhoneMenuStates.Vehicles:
-                                ShowMenuHeadline(Localizer.GetString(StringConstants.Texts.MenuHeadlineVehicles), position2, GameConstants.ScreenWidth, GameConstants.PhoneScale);
+                                ShowMenuHeadline(Localizer.GetString(StringConstants.Texts.MenuHeadlineVehicles), phoneMenuPosition, GameConstants.ScreenWidth, GameConstants.PhoneScale);
 
-                                ShowVehiclesOnScreen(Main.SystemModel.Vehicles, new Vector2(10, position2.y + SizeOfHeadline.y + SizeOfHeadlineUnderline.y + 5), GameConstants.ScreenWidth - 20, false, GameConstants.PhoneScale);
+                                ShowVehiclesOnScreen(Main.SystemModel.Vehicles, new Vector2(10, phoneMenuPosition.y + SizeOfHeadline.y + SizeOfHeadlineUnderline.y + 5), GameConstants.ScreenWidth - 20, false, GameConstants.PhoneScale);
                         
                                 break;
                             case PhoneMenuStates.Automations:
-                                ShowMenuHeadline(Localizer.GetString(StringConstants.Texts.MenuHeadlineAutomations), position2, GameConstants.ScreenWidth, GameConstants.PhoneScale);
+                                ShowMenuHeadline(Localizer.GetString(StringConstants.Texts.MenuHeadlineAutomations), phoneMenuPosition, GameConstants.ScreenWidth, GameConstants.PhoneScale);
 
-                                ShowAutomationsOnScreen(Main.SystemModel.Automations, new Vector2(10, position2.y + SizeOfHeadline.y + SizeOfHeadlineUnderline.y + 5), GameConstants.ScreenWidth - 20, GameConstants.PhoneScale);
+                                ShowAutomationsOnScreen(Main.SystemModel.Automations, new Vector2(10, phoneMenuPosition.y + SizeOfHeadline.y + SizeOfHeadlineUnderline.y + 5), GameConstants.ScreenWidth - 20, GameConstants.PhoneScale);
 
                                 break;
                         }
@@ -436,8 +436,8 @@ namespace AssemblyCSharp.States
                 GUI.enabled = false;
             }
 
-            var drivingForm = v.DrivingForward ? ResourceManager.TextureDrivingReverseIcon : ResourceManager.TextureDrivingForwardIcon;
-            if (GUI.Button(new Rect(position.xMin + 30 - 75 + position.width / 4, position.yMin + 15, 85, 30), drivingForm))
+            var directionIcon = v.DrivingForward ? ResourceManager.TextureDrivingReverseIcon : ResourceManager.TextureDrivingForwardIcon;
+            if (GUI.Button(new Rect(position.xMin + 30 - 75 + position.width / 4, position.yMin + 15, 85, 30), directionIcon))
             {
                 ClientSetVehicleSpeed cmd = new ClientSetVehicleSpeed(v.Id, (short)v.Speed, v.DrivingForward);
                 GTMobileCommunication.EnqueueCommand(cmd);
@@ -850,7 +850,7 @@ namespace AssemblyCSharp.States
                     if (LastParticleEmitter != null)
                     {
                         LastParticleEmitter.GetComponent<ParticleSystem>().enableEmission = false;
-                        SetVariableHighligtedInGUI(false, LastParticleEmitter);
+                        SetHighlightedInGUI(false, LastParticleEmitter);
                     }
 
                     VehicleInFocus = v;
@@ -913,8 +913,8 @@ namespace AssemblyCSharp.States
                 GUI.enabled = false;
             }
 
-            var drivingForm = v.DrivingForward ? ResourceManager.TextureDrivingReverseIcon : ResourceManager.TextureDrivingForwardIcon;
-            if (GUI.Button(new Rect(offset.x, offset.y + VehicleButtonMargin, this.VehicleButtonSize * 2 + VehicleButtonMargin, this.VehicleButtonSize), drivingForm) && !MenuIsScrolling)
+            var directionIcon = v.DrivingForward ? ResourceManager.TextureDrivingReverseIcon : ResourceManager.TextureDrivingForwardIcon;
+            if (GUI.Button(new Rect(offset.x, offset.y + VehicleButtonMargin, this.VehicleButtonSize * 2 + VehicleButtonMargin, this.VehicleButtonSize), directionIcon) && !MenuIsScrolling)
             {
                 ClientSetVehicleSpeed cmd = new ClientSetVehicleSpeed(v.Id, (short)v.Speed, v.DrivingForward);
                 GTMobileCommunication.EnqueueCommand(cmd);
@@ -1011,12 +1011,12 @@ namespace AssemblyCSharp.States
         {
             this.VehicleScrollSizeNeeded = sizeNeeded;
             Rect position = new Rect(offset.x, offset.y, this.VehicleScrollSizeNeeded.x + 20, GameConstants.ScreenHeight - offset.y);
-            Rect rect2 = new Rect(offset.x, PositionOfCommandMenu.y + SizeOfHeadline.y
+            Rect viewRect = new Rect(offset.x, PositionOfCommandMenu.y + SizeOfHeadline.y
                                             + SizeOfHeadlineUnderline.y
                                             + (GameConstants.IsPhone || GameConstants.IsGTCommand ? 30 : 0),
                                             0,
                                             this.VehicleScrollSizeNeeded.y + 10);
-            scrollPosition = GUI.BeginScrollView(position, scrollPosition, rect2, false, true);
+            scrollPosition = GUI.BeginScrollView(position, scrollPosition, viewRect, false, true);
             
             if (Input.touchCount == 1)
             {
@@ -1121,7 +1121,7 @@ namespace AssemblyCSharp.States
                         if (LastParticleEmitter != null)
                         {
                             LastParticleEmitter.GetComponent<ParticleSystem>().enableEmission = false;
-                            SetVariableHighligtedInGUI(false, LastParticleEmitter);
+                            SetHighlightedInGUI(false, LastParticleEmitter);
                         }
 
                         if (Physics.Raycast(rayOfTouch, out this.MainCameraRaycastHit, Mathf.Infinity, 1 << LayerMask.NameToLayer("Touchable")))
@@ -1136,9 +1136,9 @@ namespace AssemblyCSharp.States
                             {
                                 if (newParticleEmitter.tag == "Signal")
                                 {
-                                    var toggeledSignal = Main.SystemModel.Signals.First(s => "Signal " + s.Id == newParticleEmitter.gameObject.name);
-                                    toggeledSignal.ToggleState();
-                                    GTMobileCommunication.EnqueueCommand(new ClientSetSignal(toggeledSignal.Id, toggeledSignal.State == SignalStates.RED));
+                                    var toggledSignal = Main.SystemModel.Signals.First(s => "Signal " + s.Id == newParticleEmitter.gameObject.name);
+                                    toggledSignal.ToggleState();
+                                    GTMobileCommunication.EnqueueCommand(new ClientSetSignal(toggledSignal.Id, toggledSignal.State == SignalStates.RED));
                                 }
                                 else if (newParticleEmitter.tag == "Turn")
                                 {
@@ -1149,12 +1149,12 @@ namespace AssemblyCSharp.States
                             }
 
                             newParticleEmitter.gameObject.transform.GetComponent<ParticleSystem>().enableEmission = true;
-                            SetVariableHighligtedInGUI(true, newParticleEmitter);
+                            SetHighlightedInGUI(true, newParticleEmitter);
                             OpenObjectMenuBasedOnObject(newParticleEmitter);
                             if (newParticleEmitter != LastParticleEmitter && LastParticleEmitter != null)
                             {
                                 LastParticleEmitter.GetComponent<ParticleSystem>().enableEmission = false;
-                                SetVariableHighligtedInGUI(false, LastParticleEmitter);
+                                SetHighlightedInGUI(false, LastParticleEmitter);
                             }
 
                             this.LastParticleEmitter = newParticleEmitter;
@@ -1168,18 +1168,18 @@ namespace AssemblyCSharp.States
                 if (LastParticleEmitter != null)
                 {
                     LastParticleEmitter.GetComponent<ParticleSystem>().enableEmission = false;
-                    SetVariableHighligtedInGUI(false, LastParticleEmitter);
+                    SetHighlightedInGUI(false, LastParticleEmitter);
                 }
             }
         }
 
-        private void SetVariableHighligtedInGUI(bool value, Transform particleEmitter)
+        private void SetHighlightedInGUI(bool value, Transform particleEmitter)
         {
             MenuElement sig = particleEmitter.GetComponents<SignalScript>().Length == 0 ? null : particleEmitter.GetComponents<SignalScript>()[0].Signal;
             MenuElement veh = particleEmitter.GetComponents<VehicleScript>().Length == 0 ? null : particleEmitter.GetComponents<VehicleScript>()[0].Vehicle;
             MenuElement turn = particleEmitter.GetComponents<TurnScript>().Length == 0 ? null : particleEmitter.GetComponents<TurnScript>()[0].Turn;
-            var mel = sig == null ? (veh == null ? turn : veh) : sig;
-            mel.HighlightedInGUI = value;
+            var menuElement = sig == null ? (veh == null ? turn : veh) : sig;
+            menuElement.HighlightedInGUI = value;
         }
 
         private void OpenObjectMenuBasedOnObject(Transform particleEmitter)
@@ -1422,8 +1422,8 @@ namespace AssemblyCSharp.States
 
             if (command.Type == GTMobileCommandType.ServerResponseAutomation)
             {
-                var fd = (ServerResponseAutomation)command;
-                Main.SystemModel.UpdateAutomation(new Automation(fd));
+                var commandUnpacked = (ServerResponseAutomation)command;
+                Main.SystemModel.UpdateAutomation(new Automation(commandUnpacked));
             }
 
             if (command.Type == GTMobileCommandType.ServerResponseSignal)

@@ -417,8 +417,8 @@ namespace AssemblyCSharp.Track
 			// Runs if there is a loop
 			while (createdConnections.Count < allConnections.Count)
 			{
-				TrackPoint startON = OnlyExistingInOneDictionary(allConnections, createdConnections);
-				TrackPoint A = startON.Connections.First();
+				TrackPoint loopStart = OnlyExistingInOneDictionary(allConnections, createdConnections);
+				TrackPoint A = loopStart.Connections.First();
 
 				if (A.Connections.Count == 0)
 				{
@@ -427,18 +427,18 @@ namespace AssemblyCSharp.Track
 				}
 
 				TrackPoint S;
-				if (A.Connections.First() != startON)
+				if (A.Connections.First() != loopStart)
 					S = A.Connections.First();
 				else
 					S = A.Connections.Last();
 				
 				List<TrackPoint> extract = new List<TrackPoint>();
-				extract.Add(startON);
+				extract.Add(loopStart);
 				extract.Add(A);
-				if (!DoesConnectionExist(startON, A, createdConnections))
-					SetCreatedConnection(startON, A, createdConnections);
+				if (!DoesConnectionExist(loopStart, A, createdConnections))
+					SetCreatedConnection(loopStart, A, createdConnections);
 				
-				while (startON.Position != A.Position)
+				while (loopStart.Position != A.Position)
 				{
 					if (S.Connections.First().Position != A.Position)
 					{
@@ -589,24 +589,24 @@ namespace AssemblyCSharp.Track
 
 		public static void Build3DTurn(Turn t)
 		{
-			GameObject origVehicleObj = ResourceManager.ModelTurn;
-			GameObject vehicleObj = GameObject.Find("Turn " + t.Id) ?? GameObject.Instantiate(origVehicleObj);
+			GameObject origTurnObj = ResourceManager.ModelTurn;
+			GameObject turnObj = GameObject.Find("Turn " + t.Id) ?? GameObject.Instantiate(origTurnObj);
 			
-			TrackPoint temp = TrackHelper.TrackHelper.FindClosestTrackPoint(Main.SystemModel.TrackPoints, t.Position, 1000, tp => tp.Connections.Count == 3);
+			TrackPoint closestTrackPoint = TrackHelper.TrackHelper.FindClosestTrackPoint(Main.SystemModel.TrackPoints, t.Position, 1000, tp => tp.Connections.Count == 3);
 
-            if (temp != null)
+            if (closestTrackPoint != null)
             {
-                vehicleObj.transform.position = new Vector3(temp.Position.x, temp.Position.y, temp.Position.z);
+                turnObj.transform.position = new Vector3(closestTrackPoint.Position.x, closestTrackPoint.Position.y, closestTrackPoint.Position.z);
             }
             else
             {
-                vehicleObj.transform.position = new Vector3(9999, 9999, 9999);
+                turnObj.transform.position = new Vector3(9999, 9999, 9999);
             }
 						
 			float newScale = 8f + Mathf.Log(GameConstants.HalfTrackWidthInMM / 4f) * 4f;
-			vehicleObj.transform.localScale = new Vector3(newScale, newScale, newScale);
-			vehicleObj.transform.eulerAngles = new Vector3(vehicleObj.transform.rotation.x + 90, vehicleObj.transform.rotation.y, t.Rotation);
-			((TurnScript)vehicleObj.GetComponent("TurnScript")).Turn = t;
+			turnObj.transform.localScale = new Vector3(newScale, newScale, newScale);
+			turnObj.transform.eulerAngles = new Vector3(turnObj.transform.rotation.x + 90, turnObj.transform.rotation.y, t.Rotation);
+			((TurnScript)turnObj.GetComponent("TurnScript")).Turn = t;
 		}
 
 		/// <summary>
@@ -620,17 +620,17 @@ namespace AssemblyCSharp.Track
 		/// <param name="tUV">UV list.</param>
 		private static void GenerateGraphicArrays(Vector3[] tVerticeArray, int[] tTriangleArray, Vector2[] tUVArray, List<Vertice> tVertices, List<Triangle> tTriangle, List<UV> tUV)
 		{
-			Hashtable tTemp = new Hashtable();
+			Hashtable tVerticeIndices = new Hashtable();
 			for (int i = 0; i < tVertices.Count; i++)
 			{
 				tVerticeArray[i] = tVertices[i].Position;
-				tTemp.Add(tVertices[i], i);
+				tVerticeIndices.Add(tVertices[i], i);
 			}
 			for (int i = 0; i < tTriangle.Count; i++)
 			{
-				tTriangleArray[i * 3] = (int)tTemp[tTriangle[i].A];
-				tTriangleArray[i * 3 + 1] = (int)tTemp[tTriangle[i].B];
-				tTriangleArray[i * 3 + 2] = (int)tTemp[tTriangle[i].C];
+				tTriangleArray[i * 3] = (int)tVerticeIndices[tTriangle[i].A];
+				tTriangleArray[i * 3 + 1] = (int)tVerticeIndices[tTriangle[i].B];
+				tTriangleArray[i * 3 + 2] = (int)tVerticeIndices[tTriangle[i].C];
 			}
 			for (int i = 0; i < tUV.Count; i++)
 				tUVArray[i] = new Vector2(0, 0);
@@ -646,10 +646,10 @@ namespace AssemblyCSharp.Track
 			TrackPoint[] trackPoints = null;
 			using (MemoryStream trackPointsBinaryStream = new MemoryStream(data))
 			{
-				using (BinaryReader s1 = new BinaryReader(trackPointsBinaryStream))
+				using (BinaryReader reader = new BinaryReader(trackPointsBinaryStream))
 				{
 					// Handle the point count
-					short PointCount = s1.ReadInt16();
+					short PointCount = reader.ReadInt16();
 					if (PointCount < 0)
 						throw new InvalidDataException("Invalid track point count: " + PointCount);
 					trackPoints = new TrackPoint[PointCount];
@@ -658,19 +658,19 @@ namespace AssemblyCSharp.Track
 					// Loop through the points
 					for (int i = 0; i < PointCount; i++)
 					{
-						int x = s1.ReadInt32();
-						int y = s1.ReadInt32();
-						int z = s1.ReadInt32();
+						int x = reader.ReadInt32();
+						int y = reader.ReadInt32();
+						int z = reader.ReadInt32();
 						
-						Byte color = s1.ReadByte();
-						Byte connectionCount = s1.ReadByte();
+						Byte color = reader.ReadByte();
+						Byte connectionCount = reader.ReadByte();
 						
 						if (connectionCount > 0)
 						{
 							short[] tempArray = new short[connectionCount];
 							for (byte j = 0; j < connectionCount; j++)
 							{
-								tempArray[j] = s1.ReadInt16();
+								tempArray[j] = reader.ReadInt16();
 							}
 							connectionsArray[i] = tempArray;
 						}
