@@ -1,5 +1,5 @@
-// Stands in for the GT PC application: the layout that the PC controls, read from a JSON file
-// (DESIGN.md section 5). Vehicles, signals, turnouts, automations and blocks are the project's own
+// Stands in for the GT PC application: the layout that the PC controls, read from a JSON file.
+// Vehicles, signals, turnouts, automations and blocks are the project's own
 // ServerResponse classes, so the state that the commands change is kept in the objects that are sent.
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Stands in for the GT PC application ("Gateway" or "Tracks") (DESIGN.md section 5): it listens at
+// Stands in for the GT PC application ("Gateway" or "Tracks"): it listens at
 // GTMobileCommunication.NetworkPort, serves each connection on its own thread with the project's own
 // command classes and GTMobileCommandParser, prints one line for each command it takes and answers
 // every command with at least one message.

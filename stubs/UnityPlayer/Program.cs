@@ -1,4 +1,4 @@
-// Stand-in for the Unity player, the program a user starts (DESIGN.md section 4).
+// Stand-in for the Unity player, the program a user starts.
 // It builds the project's one scene (a camera tagged "MainCamera" and the object with AssemblyCSharp.Main),
 // runs 30 frames a second through UnityEngine.Player and takes one command a line from standard input:
 // wait, show, until, scene, click, tap, drag, pinch, type, key, quit. Only the commands' answers go to

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace GTMobile.Tests
 {
-	/// <summary>The jobs of DESIGN.md, each run from the start through the player and the PC stand-in.</summary>
+	/// <summary>The app's jobs, each run from the start through the player and the PC stand-in.</summary>
 	public class JobTests
 	{
 		[Fact]
