@@ -35,11 +35,11 @@ namespace AssemblyCSharp.Scripts
         {
 			//Billboards
 			BillboardName.text = Signal.Id;
-			Camera camera1 = Camera.current;
-			if (camera1)
+			Camera currentCamera = Camera.current;
+			if (currentCamera)
 			{
-				this.BillboardName.gameObject.transform.LookAt(transform.position + camera1.transform.rotation * Vector3.back,
-					camera1.transform.rotation * Vector3.up);
+				this.BillboardName.gameObject.transform.LookAt(transform.position + currentCamera.transform.rotation * Vector3.back,
+					currentCamera.transform.rotation * Vector3.up);
 			}
 
 			transform.position = new Vector3(Signal.Position.x,Signal.Position.y,Signal.Position.z);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using UnityEngine;
@@ -53,7 +52,7 @@ namespace AssemblyCSharp.States
         private bool SearchTakesLongerThanExpected;
         private string manualIpAddress;
 
-        public string[] LanguagesSupported = Enum.GetNames(typeof(StringConstants.Languages)).ToArray();
+        public string[] LanguagesSupported = Enum.GetNames(typeof(StringConstants.Languages));
 
         /// <summary>
         /// Used for getting the number of commands to send to the GOT PC.

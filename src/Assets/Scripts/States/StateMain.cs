@@ -1251,19 +1251,19 @@ namespace AssemblyCSharp.States
 
                 if (touchZero.phase == TouchPhase.Moved || touchOne.phase == TouchPhase.Moved)
                 {
-                    float distanceBetweenFingers2 = Vector2.Distance(touchZero.position, touchOne.position);
-                    float distanceBetweenFingers1 = Vector2.Distance(touchZero.position - touchZero.deltaPosition, touchOne.position - touchOne.deltaPosition);
+                    float distanceBetweenFingers = Vector2.Distance(touchZero.position, touchOne.position);
+                    float previousDistanceBetweenFingers = Vector2.Distance(touchZero.position - touchZero.deltaPosition, touchOne.position - touchOne.deltaPosition);
 
                     // Calculate relative movement of both fingers
-                    float relativeMovement = distanceBetweenFingers2 - distanceBetweenFingers1;
+                    float relativeMovement = distanceBetweenFingers - previousDistanceBetweenFingers;
 
                     if (VehicleInFocus == null || (VehicleInFocus != null && ShowMainCameraWhenVehicleInFocus))
                     {
-                        cameraOperator.Zoom(distanceBetweenFingers2, relativeMovement);
+                        cameraOperator.Zoom(distanceBetweenFingers, relativeMovement);
                     }
                     else
                     {
-                        cameraOperator.ZoomVehicle(distanceBetweenFingers2, relativeMovement);
+                        cameraOperator.ZoomVehicle(distanceBetweenFingers, relativeMovement);
                     }
                 }
             }
@@ -1291,10 +1291,10 @@ namespace AssemblyCSharp.States
                             positionAverage /= Input.touchCount;
                             positionAverageDelta /= Input.touchCount;
 
-                            float magnitude2 = Vector2.Distance(positionAverage, positionAverageDelta);
+                            float magnitude = Vector2.Distance(positionAverage, positionAverageDelta);
                             position = Vector2.MoveTowards(positionAverageDelta, positionAverage, 1f).normalized;
 
-                            cameraOperator.PanMainCamera(position, magnitude2);
+                            cameraOperator.PanMainCamera(position, magnitude);
                         }
                     }
                 }
