@@ -96,6 +96,9 @@ namespace GTMobile.Tests
 				app.Click("Connect to");
 				app.Click("Cancel");
 				app.Until("Searched");
+				app.Until("Connect to");
+				app.Click("Connect to");
+				app.Until("Log out");
 			}
 		}
 

@@ -307,6 +307,11 @@ namespace AssemblyCSharp.States
 
         private void CancelConnection()
         {
+            if (GTMobileCommunication.IsRunning)
+            {
+                GTMobileCommunication.IsRunning = false;
+                GTMobileCommunication.ClearClient();
+            }
             ipsToTest.Clear();
             listOfComputers.Clear();
             PendingRequests.Clear();
