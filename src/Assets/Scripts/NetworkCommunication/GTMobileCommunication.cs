@@ -429,6 +429,7 @@ namespace AssemblyCSharp.NetworkCommunication
 			}
 			catch (Exception ex)
 			{
+				tcp.Close();
 				if (!ex.Message.Contains("No route to host"))
 					Debug.Log(string.Format("Search attempt failed: {1}: {0}\n{2}", ex.Message, requestDataSet.url, ex.StackTrace));
 			}

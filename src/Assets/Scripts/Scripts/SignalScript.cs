@@ -28,7 +28,7 @@ namespace AssemblyCSharp.Scripts
 			this.LastSignalState = Signal.State;
 			// This was HARD to work out! Zyx and Xzy are ok, but Yxz are the problem! NEVER EVER change this to another style:
 			transform.position = new Vector3(Signal.Position.x,Signal.Position.y,Signal.Position.z);
-			transform.eulerAngles = new Vector3 (transform.rotation.x, transform.rotation.y, Signal.Rotation);
+			transform.eulerAngles = new Vector3 (transform.eulerAngles.x, transform.eulerAngles.y, Signal.Rotation);
         }
         
         private void Update()
@@ -43,7 +43,7 @@ namespace AssemblyCSharp.Scripts
 			}
 
 			transform.position = new Vector3(Signal.Position.x,Signal.Position.y,Signal.Position.z);
-			transform.eulerAngles = new Vector3 (transform.rotation.x, transform.rotation.y, Signal.Rotation);
+			transform.eulerAngles = new Vector3 (transform.eulerAngles.x, transform.eulerAngles.y, Signal.Rotation);
 			if (this.Signal.State != this.LastSignalState)
 			{
 				this.LastSignalState = this.Signal.State;

@@ -210,7 +210,7 @@ namespace AssemblyCSharp.Scripts
                 tVertices[5] = tp4v2.Position;
             }
 
-            Color[] colors = new Color[] { new Color(203, 203, 0), new Color(203, 203, 0), new Color(203, 203, 0), new Color(203, 203, 0), new Color(203, 203, 0), new Color(203, 203, 0) };
+            Color[] colors = new Color[] { new Color32(203, 203, 0, 255), new Color32(203, 203, 0, 255), new Color32(203, 203, 0, 255), new Color32(203, 203, 0, 255), new Color32(203, 203, 0, 255), new Color32(203, 203, 0, 255) };
 
             tTriangles[0] = 1;
             tTriangles[1] = 0;

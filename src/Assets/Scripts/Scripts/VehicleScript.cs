@@ -137,16 +137,16 @@ namespace AssemblyCSharp.Scripts
             {
                 if (Vehicle.Functions.Length > 0 && Vehicle.Functions[0] == true)
                 {
-                    RightLamp.GetComponent<Renderer>().material.color = Color.yellow;
-                    LeftLamp.GetComponent<Renderer>().material.color = Color.yellow;
+                    RightLamp.GetComponent<Renderer>().material.color = new Color(Color.yellow.r, Color.yellow.g, Color.yellow.b, Vehicle.IsVirtual ? 0.5f : 1);
+                    LeftLamp.GetComponent<Renderer>().material.color = new Color(Color.yellow.r, Color.yellow.g, Color.yellow.b, Vehicle.IsVirtual ? 0.5f : 1);
 
                     RightLampLight.GetComponent<Light>().intensity = 2.5f;
                     LeftLampLight.GetComponent<Light>().intensity = 2.5f;
                 }
                 else
                 {
-                    RightLamp.GetComponent<Renderer>().material.color = Color.white;
-                    LeftLamp.GetComponent<Renderer>().material.color = Color.white;
+                    RightLamp.GetComponent<Renderer>().material.color = new Color(Color.white.r, Color.white.g, Color.white.b, Vehicle.IsVirtual ? 0.5f : 1);
+                    LeftLamp.GetComponent<Renderer>().material.color = new Color(Color.white.r, Color.white.g, Color.white.b, Vehicle.IsVirtual ? 0.5f : 1);
 
                     RightLampLight.GetComponent<Light>().intensity = 0;
                     LeftLampLight.GetComponent<Light>().intensity = 0;

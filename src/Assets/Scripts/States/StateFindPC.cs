@@ -120,7 +120,7 @@ namespace AssemblyCSharp.States
 
         private Rect AddRects(Rect a, Rect b)
         {
-            return new Rect(a.x + b.x, a.y + b.y, a.xMax + b.xMax, a.yMax + b.yMax);
+            return new Rect(a.x + b.x, a.y + b.y, a.width + b.width, a.height + b.height);
         }
 
         private void CalculateDisplayAreas()
@@ -313,7 +313,8 @@ namespace AssemblyCSharp.States
                 GTMobileCommunication.ClearClient();
             }
             ipsToTest.Clear();
-            listOfComputers.Clear();
+            lock (listOfComputers)
+                listOfComputers.Clear();
             PendingRequests.Clear();
             ServerMessageRequests.Clear();
             GTMobileCommunication.Init();
@@ -333,6 +334,7 @@ namespace AssemblyCSharp.States
                 GUI.DrawTexture(new Rect(btnSearchAgain.x + 2, btnSearchAgain.y + 2, btnSearchAgain.size.x - 4, btnSearchAgain.size.y - 4), ResourceManager.TextureBackground25PercentRed);
             }
 
+            lock (listOfComputers)
             for (int index = 0; index < listOfComputers.Count; index++)
             {
                 var computer = listOfComputers[index];
@@ -355,7 +357,8 @@ namespace AssemblyCSharp.States
             if (GUI.Button(btnSearchAgain, new GUIContent(Localizer.GetString(StringConstants.Texts.SearchAgain))))
             {
                 ipsToTest.Clear();
-                listOfComputers.Clear();
+                lock (listOfComputers)
+                    listOfComputers.Clear();
                 GTMobileCommunication.Init();
                 Init();
                 currentState = State.RequestingComputers;
@@ -634,7 +637,9 @@ namespace AssemblyCSharp.States
             // Check for pending commands
             if (UnprocessedCommands.Count > 0)
             {
-                CommandItem cmdItem = UnprocessedCommands.Dequeue();
+                CommandItem cmdItem;
+                lock (UnprocessedCommands)
+                    cmdItem = UnprocessedCommands.Dequeue();
                 ProcessIncomingCommands(command: cmdItem.Command, url: cmdItem.Url);
             }
 
@@ -726,11 +731,13 @@ namespace AssemblyCSharp.States
             if (command.Type == GTMobileCommandType.DeviceDiscovery)
             {
                 var device = new GOTComputer() { IP = url, Name = ((GTMobileCommands.DeviceDiscovery)command).MachineName, ProtocolVersion = ((GTMobileCommands.DeviceDiscovery)command).ProtocolVersion, tcpClient = tcpClient };
-                listOfComputers.Add(device);
+                lock (listOfComputers)
+                    listOfComputers.Add(device);
             }
             else
             {
-                UnprocessedCommands.Enqueue(new CommandItem(command: command, url: url));
+                lock (UnprocessedCommands)
+                    UnprocessedCommands.Enqueue(new CommandItem(command: command, url: url));
             }
         }
 

@@ -1088,7 +1088,9 @@ namespace AssemblyCSharp.States
 
             while (IncomingCommands.Count > 0)
             {
-                var cmd = IncomingCommands.Dequeue();
+                IGTMobileCommand cmd;
+                lock (IncomingCommands)
+                    cmd = IncomingCommands.Dequeue();
                 ProcessCommand(cmd);
             }
 
@@ -1315,8 +1317,8 @@ namespace AssemblyCSharp.States
         {
             if(sliderValue % snapNumber < 2.5 && sliderValue > 0 ||
                 sliderValue % snapNumber > -2.5 && sliderValue < 0 ||
-                sliderValue % snapNumber < 2.5 &&  sliderValue - (int)(sliderValue / snapNumber) * snapNumber > snapNumber - 2.5)
-                return (int)(sliderValue / snapNumber) * snapNumber;
+                sliderValue - (int)(sliderValue / snapNumber) * snapNumber > snapNumber - 2.5)
+                return (float)Math.Round(sliderValue / snapNumber) * snapNumber;
             return sliderValue;
         }
 
@@ -1345,7 +1347,8 @@ namespace AssemblyCSharp.States
 
         public void OnCommandReceived(IGTMobileCommand command, string url, System.Net.Sockets.TcpClient tcpClient)
         {
-            IncomingCommands.Enqueue(command);
+            lock (IncomingCommands)
+                IncomingCommands.Enqueue(command);
         }
 
         private void ProcessCommand(IGTMobileCommand command)

@@ -99,7 +99,8 @@ namespace AssemblyCSharp.Track
 			while (stack.Count != 0)
 			{
 				TrackPoint current = stack.Pop();
-				visited.Add(current);
+				if (!visited.Add(current))
+					continue;
 				
 				yield return current;
 
@@ -126,7 +127,8 @@ namespace AssemblyCSharp.Track
 			while (buffer.Count != 0)
 			{
 				TrackPoint current = buffer.Dequeue();
-				visited.Add(current);
+				if (!visited.Add(current))
+					continue;
 				
 				yield return current;
 
@@ -567,7 +569,7 @@ namespace AssemblyCSharp.Track
 			GameObject signalObj = GameObject.Find("Signal " + s.Id) ?? GameObject.Instantiate(origSignalObj);
 			signalObj.transform.position = new Vector3(s.Position.x, s.Position.y, s.Position.z);
 			signalObj.transform.localScale = new Vector3(GameConstants.SignalHeightInMM / 9.5f, GameConstants.SignalHeightInMM / 9.5f, GameConstants.SignalHeightInMM / 9.5f);
-			signalObj.transform.eulerAngles = new Vector3(signalObj.transform.rotation.x, signalObj.transform.rotation.y, s.Rotation);
+			signalObj.transform.eulerAngles = new Vector3(signalObj.transform.eulerAngles.x, signalObj.transform.eulerAngles.y, s.Rotation);
 			((SignalScript)signalObj.GetComponent("SignalScript")).Signal = s;
 		}
 
@@ -605,7 +607,7 @@ namespace AssemblyCSharp.Track
 						
 			float newScale = 8f + Mathf.Log(GameConstants.HalfTrackWidthInMM / 4f) * 4f;
 			turnObj.transform.localScale = new Vector3(newScale, newScale, newScale);
-			turnObj.transform.eulerAngles = new Vector3(turnObj.transform.rotation.x + 90, turnObj.transform.rotation.y, t.Rotation);
+			turnObj.transform.eulerAngles = new Vector3(origTurnObj.transform.eulerAngles.x + 90, origTurnObj.transform.eulerAngles.y, t.Rotation);
 			((TurnScript)turnObj.GetComponent("TurnScript")).Turn = t;
 		}
 
